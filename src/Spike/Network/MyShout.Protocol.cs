@@ -4,6 +4,17 @@ using Spike.Hubs;
 using Spike.Network;
 namespace Spike.Network
 {
+    public static class MyShoutProtocol
+    {
+        static MyShoutProtocol()
+        {
+            PacketIndex.Register("4A4F494E", null, (client, packet) => JoinMyShout?.Invoke(client));
+            PacketIndex.Register("06EB8C16", SendMyShoutMessageRequest.CreateInstance, (client, packet) => SendMyShoutMessage?.Invoke(client, (SendMyShoutMessageRequest)packet));
+            PacketIndex.Register("CAC94A92", MyShoutMessagesInform.CreateInstance, null);
+        }
+        public static event Action<IClient> JoinMyShout;
+        public static event Action<IClient, SendMyShoutMessageRequest> SendMyShoutMessage;
+    }
     public static class MyShoutProtocolExtensions
     {
         public static void SendMyShoutMessagesInform(this IClient client, byte[] Avatar, string Message, DateTime Date)
